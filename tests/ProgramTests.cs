@@ -54,8 +54,9 @@ public class ProgramTests
     {
         File.WriteAllText(Log, "earlier\n");
         Assert.Equal(1, Run().Code);
-        Assert.StartsWith("earlier\n", File.ReadAllText(Log));
-        Assert.Contains("effettuato con successo", File.ReadAllText(Log));
+        var log = File.ReadAllText(Log);
+        Assert.StartsWith("earlier\n", log);
+        Assert.Contains("effettuato con successo", log);
     }
 
     [Fact]
